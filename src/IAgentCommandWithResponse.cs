@@ -1,0 +1,16 @@
+/*
+ * Contract for a command that executes, writes its reply to a response stream, and decodes
+ * replies.
+ */
+using System.IO;
+using System.Security;
+using System.Threading.Tasks;
+
+namespace Privobex.Agents
+{
+    internal interface IAgentCommandWithResponse
+    {
+        Task ExecuteAsync(Stream responseStream);
+        object DeserializeResponse(Stream stream);
+    }
+}
