@@ -8,7 +8,7 @@ namespace Privobex.Agents.Tests
 {
     public class CircularBufferTests
     {
-        private const int Size = 1024;
+        internal const int Size = 1024;
 
         [Fact]
         public void WriterAndReaderMeetAcrossTheWrapAround()
@@ -56,7 +56,10 @@ namespace Privobex.Agents.Tests
             }
         }
 
-        private static IntPtr Allocate()
+        /// <summary>
+        /// Allocates a zeroed block: the positions header, then Size data bytes.
+        /// </summary>
+        internal static IntPtr Allocate()
         {
             var block = Marshal.AllocHGlobal(8 + Size);
             Marshal.Copy(new byte[8 + Size], 0, block, 8 + Size);

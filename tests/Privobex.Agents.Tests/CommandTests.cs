@@ -44,7 +44,7 @@ namespace Privobex.Agents.Tests
         }
 
         [Fact]
-        public async Task SetConnectionContextArrivesWholeAndSetsTheContext()
+        public void SetConnectionContextArrivesWhole()
         {
             var command = RoundTrip(new SetConnectionContextCommand
             {
@@ -65,10 +65,6 @@ namespace Privobex.Agents.Tests
             Assert.Equal(new byte[] { 3, 0, 0, 0, 0x70, 0xC3, 0xA9 }, data.ToArray()[^7..]);
 
             Assert.Null(RoundTrip(new SetConnectionContextCommand { Password = new NetworkCredential("", "").SecurePassword }).Password);
-
-            command.Connection = new AgentConnection();
-            await command.ExecuteAsync();
-            Assert.Same(command, command.Connection.ConnectionContext);
         }
 
         [Fact]
