@@ -13,6 +13,7 @@ namespace Privobex.Agents
         /// Initializes a new instance of the <see cref="AgentConnectionException"/> class.
         /// </summary>
         public AgentConnectionException()
+            : this(AgentConnectionError.Unknown)
         {
         }
         /// <summary>
@@ -20,6 +21,7 @@ namespace Privobex.Agents
         /// </summary>
         /// <param name="reason">The reason the connection failed.</param>
         public AgentConnectionException(AgentConnectionError reason)
+            : base(GetDefaultMessage(reason))
         {
             this.Reason = reason;
         }
@@ -97,8 +99,9 @@ namespace Privobex.Agents
             get
             {
                 string message = base.Message;
-                // base.Message is checked rather than null, because Exception substitutes its own
-                // generic text when no message is given.
+                // Constructors without a message pass the reason's text to the base, since
+                // Exception substitutes its own generic text for a null message; an empty message
+                // falls back here.
                 if (!string.IsNullOrEmpty(message))
                     return message;
 
@@ -125,8 +128,8 @@ namespace Privobex.Agents
         /// <returns>A string representation of the current exception.</returns>
         public override string ToString()
         {
-            // With a caller-supplied message the standard format already includes it and the inner
-            // exception.
+            // With a message, given or the reason's default, the standard format already includes
+            // it and the inner exception.
             if (!string.IsNullOrEmpty(base.Message))
                 return base.ToString();
 

@@ -33,5 +33,13 @@ namespace Privobex.Agents.Tests
             Assert.Equal("denied", impersonation.Reason);
             Assert.Equal("Could not start process as user: denied", impersonation.Message);
         }
+
+        [Fact]
+        public void AReasonAloneGivesItsText()
+        {
+            Assert.Equal("A command code was received that is not recognized.", new AgentConnectionException(AgentConnectionError.UnknownCommand).Message);
+            Assert.Equal("An unknown error occurred.", new AgentConnectionException().Message);
+            Assert.Equal("given", new AgentConnectionException(AgentConnectionError.UnknownCommand, "given").Message);
+        }
     }
 }
