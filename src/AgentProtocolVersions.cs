@@ -3,7 +3,7 @@
  */
 namespace Privobex.Agents
 {
-    internal static class AgentProtocolVerisons
+    internal static class AgentProtocolVersions
     {
         public const int Agent1 = 1000;
         public const int Agent2 = 2000;
