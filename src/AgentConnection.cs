@@ -114,8 +114,7 @@ namespace Privobex.Agents
         {
             using (var reader = new BinaryReader(stream, Encoding.UTF8, leaveOpen: true))
             {
-                var agentType = (AgentType)reader.ReadByte();
-                return new AgentMessage(agentType, reader.ReadInt32(), stream);
+                return new AgentMessage((AgentType)reader.ReadByte(), reader.ReadInt32(), stream);
             }
         }
 

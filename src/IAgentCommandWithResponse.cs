@@ -3,7 +3,6 @@
  * replies.
  */
 using System.IO;
-using System.Security;
 using System.Threading.Tasks;
 
 namespace Privobex.Agents

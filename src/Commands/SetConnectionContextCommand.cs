@@ -23,7 +23,7 @@ namespace Privobex.Agents.Commands
         public SecureString Password { get; set; }
         public override Task ExecuteAsync()
         {
-            Connection.SetConnectionContext(this);
+            this.Connection.SetConnectionContext(this);
             // Completes at once, because this command sends no response body.
             return Task.FromResult<object>(null);
         }
