@@ -61,8 +61,9 @@ namespace Privobex.Agents.Tests
         /// </summary>
         internal static IntPtr Allocate()
         {
-            var block = Marshal.AllocHGlobal(8 + Size);
-            Marshal.Copy(new byte[8 + Size], 0, block, 8 + Size);
+            var blockSize = Marshal.SizeOf<CircularBufferBase.BufferPositions>() + Size;
+            var block = Marshal.AllocHGlobal(blockSize);
+            Marshal.Copy(new byte[blockSize], 0, block, blockSize);
             return block;
         }
     }
